@@ -1,3 +1,4 @@
+using DotaTimer.Constants;
 using DotaTimer.Services;
 using Microsoft.Win32;
 using System;
@@ -241,7 +242,7 @@ public partial class MainWindow : Window
         {
             // Contact and message travel escaped in the query string, and the body is empty. For
             // example, "a b&c" becomes "a%20b%26c".
-            var url =  $"https://api.game-helper.example/support?contact={Uri.EscapeDataString(tbxContact.Text ?? string.Empty)}&message={Uri.EscapeDataString(tbxMessage.Text ?? string.Empty)}";
+            var url =  $"{UrlConstants.SendSupportRequestUrl}?contact={Uri.EscapeDataString(tbxContact.Text ?? string.Empty)}&message={Uri.EscapeDataString(tbxMessage.Text ?? string.Empty)}";
             try
             {
                 client.PostAsync(url, new StringContent(string.Empty)).Wait();
