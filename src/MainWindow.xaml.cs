@@ -245,7 +245,7 @@ public partial class MainWindow : Window
             var url =  $"{UrlConstants.SendSupportRequestUrl}?contact={Uri.EscapeDataString(tbxContact.Text ?? string.Empty)}&message={Uri.EscapeDataString(tbxMessage.Text ?? string.Empty)}";
             try
             {
-                client.PostAsync(url, new StringContent(string.Empty)).Wait();
+                client.PostAsync(url, new StringContent(string.Empty)).Result.EnsureSuccessStatusCode();
                 MessageBox.Show("Сообщение отправлено");
             }
             catch (Exception)
