@@ -1,13 +1,9 @@
 using DotaTimer.Constants;
 using DotaTimer.Services;
-using Microsoft.Win32;
 using System;
-using System.IO.Compression;
 using System.Net.Http;
 using System.Threading.Tasks;
 using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Documents;
 using System.Windows.Input;
 
 namespace DotaTimer;
