@@ -205,12 +205,12 @@ public partial class MainWindow : Window
             {
                 controlLoading.SetText("Обновление сервера");
             });
-            _clientInstaller.ServerDownloadProgressChanged += (percents) =>
+            _clientInstaller.ServerDownloadProgressChanged += (percent) =>
             {
                 Dispatcher.Invoke(() =>
                 {
                     // The same truncation applies here, so 99.6 shows as 99%.
-                    controlLoading.SetText($"Обновление сервера: {(int)percents}%");
+                    controlLoading.SetText($"Обновление сервера: {(int)percent}%");
                 });
             };
             _clientInstaller.InstallServer();
